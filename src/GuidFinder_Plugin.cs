@@ -86,9 +86,8 @@ namespace GuidFinder_Plugin
                         sb.Append(" ---> NONE");
                     }
                 }
-                // Attributes.Add throws if the Target already carries this attribute.
-                entity.Attributes.Add("new_foundentity", found);
-                entity.Attributes.Add("new_executionlog", sb.ToString());
+                entity["new_foundentity"] = found;
+                entity["new_executionlog"] = sb.ToString();
             }
         }
     }

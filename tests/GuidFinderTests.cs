@@ -41,6 +41,17 @@ public class GuidFinderTests
     }
 
     [Fact]
+    public void EarlierResultIsReplaced()
+    {
+        Entity target = Finder(One, 1, "account");
+        target["new_foundentity"] = "lead";
+        target["new_executionlog"] = "0: lead ---> FOUND!";
+        Run(target);
+        Assert.Equal("account", target["new_foundentity"]);
+        Assert.Equal("0: account ---> FOUND!", target["new_executionlog"]);
+    }
+
+    [Fact]
     public void MalformedGuidLogsEveryTypeNone()
     {
         Entity target = Run(Finder("not-a-guid", 1, "account,contact"));
