@@ -61,7 +61,7 @@ namespace GuidFinder_Plugin
                 string[] entities = filterEntities.Split(",".ToCharArray());
                 for (int i = 0; i < entities.Length; i++)
                 {
-                    string logicalName = entities[i].ToString();
+                    string logicalName = entities[i];
                     Entity theEntity = null;
                     // Any failure counts as not found, including a bad guid format or a type that
                     // cannot be retrieved.
