@@ -42,7 +42,6 @@ namespace GuidFinder_Plugin
 
                     RetrieveAllEntitiesResponse response = (RetrieveAllEntitiesResponse) service.Execute(req);
 
-                    filterEntities = "";
                     StringBuilder all = new StringBuilder();
                     foreach (EntityMetadata meta in response.EntityMetadata) {
                         if (all.Length > 0)
